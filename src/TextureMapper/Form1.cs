@@ -404,7 +404,7 @@ namespace TextureMapper
 					c *= 255;
 					color = Color.FromArgb(c,c,c);
 					brush = new SolidBrush(color);
-					texgr.FillRectangle(brush,r,i,d+r,s+i);
+					texgr.FillRectangle(brush,r,i,d+1,s+1);
 					i += w;
 				}
 				r += j;
