@@ -51,7 +51,8 @@ namespace TextureMapper
 			double ax = (xRot.Value + spin)*Math.PI/180, ay = (yRot.Value + spin)*Math.PI/180, az = zRot.Value*Math.PI/180;
 			float sinX = (float) Math.Sin(ax), cosX = (float) Math.Cos(ax), sinY = (float) Math.Sin(ay), cosY = (float) Math.Cos(ay);
 			float sinZ = (float) Math.Sin(az), cosZ = (float) Math.Cos(az);
-			// At zDepth 0 the eye is 4 from the object's centre, which no corner comes within 1.8 of.
+			// At zDepth 0 the eye is 4 from the object's centre and no corner is more than 1.8 from it,
+			// so the object fills much of the box without leaving it.
 			float dist = 4 + zDepth.Value/10f, f = Math.Min(w, h), cx = w*xOffBar.Value/100f, cy = h*yOffBar.Value/100f;
 
 			int[] order = new int[faces.Length];
