@@ -405,10 +405,12 @@ namespace TextureMapper
 					color = Color.FromArgb(c,c,c);
 					brush = new SolidBrush(color);
 					texgr.FillRectangle(brush,r,i,d+1,s+1);
+					brush.Dispose();
 					i += w;
 				}
 				r += j;
 			}
+			texgr.Dispose();
 			// The texture is shown once at load; the timer tick only repaints this box and does
 			// not rebuild the texture.
 			texBox.Image = texImg;
