@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using System.IO;
 
 namespace TextureMapper
 {
@@ -424,54 +423,42 @@ namespace TextureMapper
 		/// </summary>
 		private void xRot_Scroll(object sender, System.Windows.Forms.ScrollEventArgs e)
 		{
-			StringWriter strWrite = new StringWriter();
-			strWrite.Write(xRot.Value);
-			xText.Text = strWrite.ToString();
+			xText.Text = xRot.Value.ToString();
 			
 			TextureMap();
 		}
 
 		private void yRot_Scroll(object sender, System.Windows.Forms.ScrollEventArgs e)
 		{
-			StringWriter strWrite = new StringWriter();
-			strWrite.Write(yRot.Value);
-			yText.Text = strWrite.ToString();
+			yText.Text = yRot.Value.ToString();
 			
 			TextureMap();
 		}
 
 		private void zRot_Scroll(object sender, System.Windows.Forms.ScrollEventArgs e)
 		{
-			StringWriter strWrite = new StringWriter();
-			strWrite.Write(zRot.Value);
-			zText.Text = strWrite.ToString();
+			zText.Text = zRot.Value.ToString();
 			
 			TextureMap();
 		}
 
 		private void zDepth_Scroll(object sender, System.Windows.Forms.ScrollEventArgs e)
 		{
-			StringWriter strWrite = new StringWriter();
-			strWrite.Write(zDepth.Value);
-			zDepthText.Text = strWrite.ToString();
+			zDepthText.Text = zDepth.Value.ToString();
 			
 			TextureMap();
 		}
 
 		private void xOffBar_Scroll(object sender, System.Windows.Forms.ScrollEventArgs e)
 		{
-			StringWriter strWrite = new StringWriter();
-			strWrite.Write(xOffBar.Value);
-			xOffText.Text = strWrite.ToString();
+			xOffText.Text = xOffBar.Value.ToString();
 			
 			TextureMap();
 		}
 
 		private void yOffBar_Scroll(object sender, System.Windows.Forms.ScrollEventArgs e)
 		{
-			StringWriter strWrite = new StringWriter();
-			strWrite.Write(yOffBar.Value);
-			yOffText.Text = strWrite.ToString();
+			yOffText.Text = yOffBar.Value.ToString();
 			
 			TextureMap();
 		}
@@ -494,8 +481,7 @@ namespace TextureMapper
 		/// </summary>
 		private void spinBox_CheckedChanged(object sender, System.EventArgs e)
 		{
-			bool run = true;
-			if(run == spinBox.Checked) {
+			if(spinBox.Checked) {
 				spinTimer.Start();
 			} else {
 				spinTimer.Stop();
