@@ -376,38 +376,35 @@ namespace TextureMapper
 			// after load is not reflected here.
 			destImg = new Bitmap(pictureBox.ClientSize.Width, pictureBox.ClientSize.Height);
 
-			int i,j;
+			int top, cellWidth;
 			int ht, wd;
-			int w;
-			int g,r, x;
-			int s, d;
+			int cellHeight;
+			int row, left, column;
 
 			texgr = Graphics.FromImage(texImg);
 			ht = texImg.Height;
 			wd = texImg.Width;
 			
-			// With a 256 by 256 texture this gives an 8 by 8 board of 32 pixel cells: j steps
-			// across columns and w steps down rows.
-			j = wd/8;
-			w = ht/8;
+			// With a 256 by 256 texture this gives an 8 by 8 board of 32 pixel cells.
+			cellWidth = wd/8;
+			cellHeight = ht/8;
 
-			// r is the left edge of the current column and i the top edge of the current row; i
-			// restarts at 0 for every column.
-			for(x=0, r = 0, s=w-1 ;x<8;++x) 
+			// top restarts at 0 for every column.
+			for(column=0, left = 0 ;column<8;++column) 
 			{
-				for(g=0, i=0, d=j-1; g<8;++g) 
+				for(row=0, top=0; row<8;++row) 
 				{
-					// Adjacent cells differ by one in g+x, so the low bit alternates and scaling
-					// by 255 gives black or white, e.g. g=2, x=3 is 5, so c is 255.
-					int c = (g+x)&1;
+					// Adjacent cells differ by one in row+column, so the low bit alternates and scaling
+					// by 255 gives black or white, e.g. row=2, column=3 is 5, so c is 255.
+					int c = (row+column)&1;
 					c *= 255;
 					color = Color.FromArgb(c,c,c);
 					brush = new SolidBrush(color);
-					texgr.FillRectangle(brush,r,i,d+1,s+1);
+					texgr.FillRectangle(brush,left,top,cellWidth,cellHeight);
 					brush.Dispose();
-					i += w;
+					top += cellHeight;
 				}
-				r += j;
+				left += cellWidth;
 			}
 			texgr.Dispose();
 			// The texture is shown once at load; the timer tick only repaints this box and does
